@@ -59,7 +59,7 @@ public class TabEditorScript : MonoBehaviour {
 		songTabs.RemoveAt(songTabs.Count-1);
 		GameObject obj = songTabsObjects[songTabsObjects.Count-1];
 		if(tabBoardX != 10){
-			tabBoardX = tabBoardX - (obj.GetComponent<RectTransform>().sizeDelta.x-10);
+			tabBoardX = tabBoardX - (obj.GetComponent<RectTransform>().sizeDelta.x+10);
 		}
 		songTabsObjects.RemoveAt(songTabsObjects.Count-1);
 		Destroy (obj);		
