@@ -186,6 +186,10 @@ public class HarpScript : MonoBehaviour  {
         {
             notePlaying.GetComponentInChildren<Text>().text = noteStr;
             notePlaying.tag = noteStr;
+            if (isRecording && (nextNote || lastNote != noteStr))
+                recordedNotes += noteStr + " ";
+            nextNote = false;
+            lastNote = noteStr;
             if (!isArcade)
             {
                 notePlaying.transform.position = new Vector3(755, 250, 0);

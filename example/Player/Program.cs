@@ -72,10 +72,11 @@ public static class Player
 		PlayerPrefs.Save();
 	}
 
-	// One frame, and more while scenes load, so that a new scene's scripts have started.
+	// Frames until two in a row load no scene, so that a new scene's scripts have started and had a frame.
 	static void Settle()
 	{
-		for (int i = 0; Engine.Frame() && i < 5; i++) { }
+		for (int i = 0, quiet = 0; quiet < 2 && i < 10; i++)
+			quiet = Engine.Frame() ? 0 : quiet + 1;
 	}
 
 	// A button press: the public method of that name on the scene's scripts, with its argument as a string or an int.
