@@ -17,6 +17,8 @@ public static class Play
 
 	public static void Fresh()
 	{
+		if (Data != null)
+			Directory.Delete(Data, true);
 		Data = Directory.CreateTempSubdirectory("harmonica").FullName;
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Data);
 	}

@@ -204,7 +204,7 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get { return Engine.FrameTime; } }
 	}
 
-	public enum KeyCode { None, Escape }
+	public enum KeyCode { Escape }
 
 	public static class Input
 	{
@@ -266,7 +266,7 @@ namespace UnityEngine
 
 	public enum RuntimePlatform { Android, IPhonePlayer }
 
-	public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+	public enum UserAuthorization { Microphone }
 
 	public static class Application
 	{
