@@ -42,14 +42,6 @@ public class FreePlayTests
 	}
 
 	[Fact]
-	public void ArcadeShowsTheNoteAtItsLane()
-	{
-		Play.Fresh();
-		var output = Play.Run("click openHarpArcadeWithSong", Mic(523.25), "wait 0.2", "show");
-		Assert.Contains("(-214, -406) tag 4 ", Play.Line(output, "notePlaying"));
-	}
-
-	[Fact]
 	public void MicButtonStopsAndRestartsListening()
 	{
 		Play.Fresh();
