@@ -80,7 +80,7 @@ public class HarpScript : MonoBehaviour  {
             background.GetComponent<SpriteRenderer>().sprite = harmonicaA;
         yield return Application.RequestUserAuthorization(UserAuthorization.Microphone);
 
-        if (Application.HasUserAuthorization(UserAuthorization.Microphone))
+        if (Application.HasUserAuthorization(UserAuthorization.Microphone) && Microphone.devices.Length > 0)
         {           
             selectedDevice = Microphone.devices[0].ToString();
             GetMicCaps();
@@ -715,6 +715,7 @@ public class HarpScript : MonoBehaviour  {
             case (92):
                 position.y = -65; position.x = 603;
                 setNotePlaying("10'", true);
+                color = "#8539AA";
                 break;
             case (91):
                 position.y = 1; position.x = 603;
@@ -900,6 +901,7 @@ public class HarpScript : MonoBehaviour  {
             case (95):
                 position.y = -65; position.x = 603;
                 setNotePlaying("10'", true);
+                color = "#8539AA";
                 break;
             case (94):
                 position.y = 1; position.x = 603;
@@ -1016,6 +1018,8 @@ public class HarpScript : MonoBehaviour  {
         }
         else
         {
+            if (isRecording)
+                SaveLastRec();
             StopRecording();
             btnPlay.GetComponent<Image>().sprite = spriteStop;
             StopMicrophone();
