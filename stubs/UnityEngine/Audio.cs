@@ -135,14 +135,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
+	// Mixes nothing: the stand-in's audio is never heard, so a volume set has nothing to act on.
 	public class AudioMixer : Object
 	{
-		public System.Collections.Generic.Dictionary<string, float> values = new System.Collections.Generic.Dictionary<string, float>();
-
-		public bool SetFloat(string name, float value)
-		{
-			values[name] = value;
-			return true;
-		}
+		public bool SetFloat(string name, float value) { return true; }
 	}
 }
