@@ -103,8 +103,7 @@ public class CommunityScript : MonoBehaviour
             {                
                 if (item.StartsWith("\"tab_id"))
                 {
-                    string substring = item;
-                    Tab item2 = JsonUtility.FromJson<Tab>("{" + substring.Substring(0, substring.IndexOf(']')));
+                    Tab item2 = JsonUtility.FromJson<Tab>("{" + item.Substring(0, item.IndexOf(']')));
                     tabs.Add(item2.tab_id, item2);
                 }
             }
@@ -114,7 +113,7 @@ public class CommunityScript : MonoBehaviour
             float position = 0f;
             foreach (var item in tabs.Values)
             { 
-                GameObject songbutton = Instantiate(songButton) as GameObject;
+                GameObject songbutton = Instantiate(songButton);
                 songbutton.GetComponent<songButtonScript>().mySong = 0;
                 songbutton.GetComponent<songButtonScript>().contributer = item.tab_contributer;
                 songbutton.GetComponent<songButtonScript>().rating = item.tab_rating;

@@ -82,7 +82,7 @@ public class HarpScript : MonoBehaviour  {
 
         if (Application.HasUserAuthorization(UserAuthorization.Microphone) && Microphone.devices.Length > 0)
         {           
-            selectedDevice = Microphone.devices[0].ToString();
+            selectedDevice = Microphone.devices[0];
             GetMicCaps();
             // The audio source is looping over the 10 sec recording defined in StartMicrophone(). FFT sample size = pitchTimeInterval
             int numSamples = (int)Mathf.Round(AudioSettings.outputSampleRate * pitchTimeInterval / 1000.0f);

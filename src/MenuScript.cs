@@ -17,7 +17,6 @@ public class MenuScript : MonoBehaviour
 		}		
 		
 		
-		string key = PlayerPrefs.GetString("key","c");
 		PlayerPrefs.SetString("key","c");
 		
 		getFullVersionWindow.SetActive(false);
@@ -46,7 +45,6 @@ public class MenuScript : MonoBehaviour
 		
 		//get last lvl
 		int dific = PlayerPrefs.GetInt("difficulty",1);
-		int repetitions = PlayerPrefs.GetInt("repeat",0);
 		int isMySong = PlayerPrefs.GetInt("mysong",0);
 		PlayerPrefs.SetInt("mysong",isMySong);
 		PlayerPrefs.Save();

@@ -118,7 +118,7 @@ public class SongSelectorScript : MonoBehaviour {
 		
 		foreach(string s in songsArray){			
 			if(s != string.Empty){
-				GameObject btn = Instantiate(songButton) as GameObject;
+				GameObject btn = Instantiate(songButton);
 				mySongs.Add(s.Trim());				
 				btn.GetComponent<songButtonScript>().mySong=isMy;
 				btn.GetComponent<songButtonScript>().communitySong=0;

@@ -194,7 +194,7 @@ public class TabsReader : MonoBehaviour {
 					notePosition = new Vector3(-668, 250, 0);
 				}
 
-				GameObject newNote = Instantiate(note, notePosition, Quaternion.identity) as GameObject;
+				GameObject newNote = Instantiate(note, notePosition, Quaternion.identity);
 
 				GameObject childNote = newNote.transform.Find("Mask/Bar").gameObject;
 
@@ -270,17 +270,16 @@ public class TabsReader : MonoBehaviour {
 	void ShowGameOverScreen() {
 		gameOver.SetActive (true);
 
-		int score_int = score;
-		gameOverCurrentScore.text = "Score: " + score_int.ToString ();
+		gameOverCurrentScore.text = "Score: " + score.ToString ();
 
 		string song = PlayerPrefs.GetString("song");
 
 		int bestScore = PlayerPrefs.GetInt(song + difficulty.ToString(), 0);
 
-		if (score_int > bestScore) {
-			gameoverBestScore.text = "Best Score: " + score_int.ToString();
+		if (score > bestScore) {
+			gameoverBestScore.text = "Best Score: " + score.ToString();
 
-			PlayerPrefs.SetInt(song + difficulty.ToString(), score_int);
+			PlayerPrefs.SetInt(song + difficulty.ToString(), score);
 			PlayerPrefs.Save();
 		}
 		else {
