@@ -14,9 +14,9 @@ internal class Peak
         index = -1;
     }
 
-    public Peak(float _frequency, int _index)
+    public Peak(float _amplitude, int _index)
     {
-        amplitude = _frequency;
+        amplitude = _amplitude;
         index = _index;
     }
 }

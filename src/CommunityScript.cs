@@ -22,7 +22,7 @@ public class CommunityScript : MonoBehaviour
     IEnumerator coroutine;
     private static string site = "http://www.songtabs.example/";
     int pages;
-    int pageNumer;
+    int pageNumber;
     string secretKey = "YOUR_SECRET_KEY"; // Edit this value and make sure it's the same as the server
     // Use this for initialization
     void Start()
@@ -61,8 +61,8 @@ public class CommunityScript : MonoBehaviour
 
     public void Next()
     {
-        if (pageNumer < pages)
-            pageNumer++;
+        if (pageNumber < pages)
+            pageNumber++;
 
         if (textSong2Search.text != string.Empty)
             StartCoroutine(GetTabs(textSong2Search.text));
@@ -72,8 +72,8 @@ public class CommunityScript : MonoBehaviour
 
     public void Back()
     {
-        if (pageNumer > 0)
-            pageNumer--;
+        if (pageNumber > 0)
+            pageNumber--;
 
         if (textSong2Search.text != string.Empty)
             StartCoroutine(GetTabs(textSong2Search.text));
@@ -92,24 +92,24 @@ public class CommunityScript : MonoBehaviour
         {
             form.AddField("tab_name", songName2Search);
         }
-        form.AddField("page", pageNumer.ToString());
+        form.AddField("page", pageNumber.ToString());
         UnityWebRequest response = UnityWebRequest.Post(site + "getTabs.php", form);
         yield return response.Send();
 
         if (response.responseCode == 200)
         {
-            string[] temp = response.downloadHandler.text.Split('{');
-            foreach (var item in temp)
+            string[] jsonParts = response.downloadHandler.text.Split('{');
+            foreach (var item in jsonParts)
             {                
                 if (item.StartsWith("\"tab_id"))
                 {
-                    Tab item2 = JsonUtility.FromJson<Tab>("{" + item.Substring(0, item.IndexOf(']')));
-                    tabs.Add(item2.tab_id, item2);
+                    Tab tab = JsonUtility.FromJson<Tab>("{" + item.Substring(0, item.IndexOf(']')));
+                    tabs.Add(tab.tab_id, tab);
                 }
             }
 
-            float heightCanvas = 105f;
-            songs.GetComponent<RectTransform>().sizeDelta = new Vector2(600, heightCanvas * tabs.Count);
+            float rowHeight = 105f;
+            songs.GetComponent<RectTransform>().sizeDelta = new Vector2(600, rowHeight * tabs.Count);
             float position = 0f;
             foreach (var item in tabs.Values)
             { 

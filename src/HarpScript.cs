@@ -88,7 +88,7 @@ public class HarpScript : MonoBehaviour  {
             int numSamples = (int)Mathf.Round(AudioSettings.outputSampleRate * pitchTimeInterval / 1000.0f);
             data = new float[numSamples];
             detectionsMade = new int[maxDetectionsAllowed];
-            setUptMic();
+            setUpMic();
         }
     }
 
@@ -167,7 +167,7 @@ public class HarpScript : MonoBehaviour  {
         isRecording = false;
         recordScrollBar.size = 0.0f;
         StopMicrophone();
-		setUptMic();
+		setUpMic();
 	}
 
     void hideNotes()
@@ -966,7 +966,7 @@ public class HarpScript : MonoBehaviour  {
     }
 
     /* Input detection methods */
-    void setUptMic()
+    void setUpMic()
 	{
 		audioMixer.SetFloat("masterVolume", -80.0f);
 		GetComponent<AudioSource>().clip = null;
@@ -1037,7 +1037,7 @@ public class HarpScript : MonoBehaviour  {
         GetComponent<AudioSource>().Stop();
         isPlaying = false;
         listening = true;
-        setUptMic();
+        setUpMic();
     }
     public void SaveLastRec()
     {
@@ -1094,7 +1094,7 @@ public class HarpScript : MonoBehaviour  {
 		}
 		else
 		{
-			setUptMic();
+			setUpMic();
 			listening = true;
 			micButton.GetComponent<Image>().sprite = micOn;
 		}

@@ -44,12 +44,12 @@ public class MenuScript : MonoBehaviour
 		PlayerPrefs.SetString("song",tune);
 		
 		//get last lvl
-		int dific = PlayerPrefs.GetInt("difficulty",1);
+		int difficulty = PlayerPrefs.GetInt("difficulty",1);
 		int isMySong = PlayerPrefs.GetInt("mysong",0);
 		PlayerPrefs.SetInt("mysong",isMySong);
 		PlayerPrefs.Save();
 		
-		SetButtonsDifficultyColor(dific);
+		SetButtonsDifficultyColor(difficulty);
 		
 		
 		if(PlayerPrefs.GetInt("tutorialPhase",0) == 0){

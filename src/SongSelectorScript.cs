@@ -97,7 +97,7 @@ public class SongSelectorScript : MonoBehaviour {
 		}
 		
 		float posY = 305;
-		float rowHight = 105;
+		float rowHeight = 105;
 		string data;
 		
 		if(fileName == "mysongs"){
@@ -114,7 +114,7 @@ public class SongSelectorScript : MonoBehaviour {
 		
 		string[] songsArray = data.Split('\n');		
 		songs.GetComponent<RectTransform>().position = new Vector3(0,305,5);
-		songs.GetComponent<RectTransform>().sizeDelta = new Vector2(600, rowHight*songsArray.Length);
+		songs.GetComponent<RectTransform>().sizeDelta = new Vector2(600, rowHeight*songsArray.Length);
 		
 		foreach(string s in songsArray){			
 			if(s != string.Empty){

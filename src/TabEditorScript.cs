@@ -298,12 +298,12 @@ public class TabEditorScript : MonoBehaviour {
 			string song2edit = PlayerPrefs.GetString("song2edit");
 			string fileName = song2edit.Replace(' ' , '_').Trim();
 			
-			string dataAsJson = File.ReadAllText(Application.persistentDataPath+"/"+ fileName +".txt");			
-			List<string> tabsList = dataAsJson.Split(' ').ToList();
+			string tabsData = File.ReadAllText(Application.persistentDataPath+"/"+ fileName +".txt");			
+			List<string> tabsList = tabsData.Split(' ').ToList();
 			foreach(string s in tabsList){
-				string[] tt = s.Split('x');
-					lengthSelected = tt[0];
-					addMeToTab(tt[1]);
+				string[] tab = s.Split('x');
+					lengthSelected = tab[0];
+					addMeToTab(tab[1]);
 			}
 						
 			PlayerPrefs.SetString("song2edit",string.Empty);
@@ -316,13 +316,13 @@ public class TabEditorScript : MonoBehaviour {
 			
 		}else{
 			if(PlayerPrefs.GetInt("communitysong",0) != 0 ){					
-				string dataAsJson = PlayerPrefs.GetString("tabs",string.Empty);		
-				List<string> tabsList = dataAsJson.Split(' ').ToList();
+				string tabsData = PlayerPrefs.GetString("tabs",string.Empty);		
+				List<string> tabsList = tabsData.Split(' ').ToList();
 				foreach(string s in tabsList){
-					string[] tt = s.Split('x');
-						lengthSelected = tt[0];
+					string[] tab = s.Split('x');
+						lengthSelected = tab[0];
 						try{
-							addMeToTab(tt[1]);
+							addMeToTab(tab[1]);
 						}catch{}								
 				}
 			}	

@@ -15,7 +15,7 @@ public class TabsReader : MonoBehaviour {
 	private bool    repeat;
 	private int     difficulty;
 	private float   noteSpeed;
-	private int     tabLong;
+	private int     tabLength;
 	private string  contents;
 	private string  secretKey = "YOUR_SECRET_KEY";
 	private string[] tab;
@@ -139,7 +139,7 @@ public class TabsReader : MonoBehaviour {
 		
 	}
 
-	float CreateArcadeNote(string noteHole) {
+	float GetArcadeHolePosition(string noteHole) {
 
 		float holePosition = -620;
 
@@ -165,13 +165,13 @@ public class TabsReader : MonoBehaviour {
 		// Check for tabs to play
 		if (tabs.Count > 0) {
 
-			if (tabLong == 0) {
+			if (tabLength == 0) {
 
 				// Get the notes to play
 				tab = tabs[0].Split(new char[]{'x'});
 
 				// Parse a number out of the tab note
-				int.TryParse(tab[0], out tabLong);
+				int.TryParse(tab[0], out tabLength);
 
 				// Remove 1st segment from the note list
 				tabs.RemoveAt(0);
@@ -179,7 +179,7 @@ public class TabsReader : MonoBehaviour {
 				// Exit if note is actually just a rest notes "r"
 				if (tab[1] == "r") {
 					numOfNotes--;
-					tabLong--;
+					tabLength--;
 					return;
 				}
 
@@ -189,7 +189,7 @@ public class TabsReader : MonoBehaviour {
 				Vector3 notePosition = new Vector3(0, 0, 0);
 
 				if (HarpScript.isArcade) {
-					notePosition = new Vector3(CreateArcadeNote(selectedHole), 250, 0);
+					notePosition = new Vector3(GetArcadeHolePosition(selectedHole), 250, 0);
 				} else {
 					notePosition = new Vector3(-668, 250, 0);
 				}
@@ -203,13 +203,13 @@ public class TabsReader : MonoBehaviour {
 				Vector2 childPosition = new Vector2();
 
 				if (isArcade) {
-					sizeDelta = new Vector2(100, tabLong * 50);
-					colliderOffset = new Vector2(0, tabLong * 25);
+					sizeDelta = new Vector2(100, tabLength * 50);
+					colliderOffset = new Vector2(0, tabLength * 25);
 					childPosition = new Vector2(newNote.transform.position.x, newNote.transform.position.y + 100);
 				}
 				else {
-					sizeDelta = new Vector2(tabLong * 50, 100);
-					colliderOffset = new Vector2(tabLong * -25, 0);
+					sizeDelta = new Vector2(tabLength * 50, 100);
+					colliderOffset = new Vector2(tabLength * -25, 0);
 					childPosition = new Vector2(newNote.transform.position.x + sizeDelta.x - 100, newNote.transform.position.y);
 				}
 
@@ -244,7 +244,7 @@ public class TabsReader : MonoBehaviour {
 				childNote.GetComponent<UnityEngine.UI.Image>().sprite = imgHole;
 
 				// Update Note Length
-				tabLong--;
+				tabLength--;
 				
 				// Add text to the notes
 				newNote.GetComponentInChildren<UnityEngine.UI.Text>().text = tab[1];
@@ -253,7 +253,7 @@ public class TabsReader : MonoBehaviour {
 				newNote.transform.SetParent (canvas.transform);
 				
 			} else {
-				tabLong--;
+				tabLength--;
 			}
 			
 		} else if (repeat) {
@@ -313,7 +313,7 @@ public class TabsReader : MonoBehaviour {
 
 	public void SubmitRating() {
 		ratingNotSubmitted = false; 
-		StartCoroutine (SaveTabs2Community());
+		StartCoroutine (SaveRating2Community());
 
 		ratingScreen.SetActive (false);
 	}
@@ -338,7 +338,7 @@ public class TabsReader : MonoBehaviour {
 		return hashString.PadLeft(32, '0');
 	}
 
-	System.Collections.IEnumerator SaveTabs2Community()
+	System.Collections.IEnumerator SaveRating2Community()
 	{
 		string hash = Md5Sum(SystemInfo.deviceUniqueIdentifier + secretKey);
 
