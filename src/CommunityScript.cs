@@ -125,7 +125,7 @@ public class CommunityScript : MonoBehaviour
                 songbutton.transform.SetParent(songs.transform);
                 coroutine = setSongLocation(songbutton, new Vector3(0, position, 0));
                 StartCoroutine(coroutine);
-                position -= 105f;
+                position -= rowHeight;
             }
         }        
     }

@@ -125,7 +125,7 @@ public class SongSelectorScript : MonoBehaviour {
 				btn.GetComponentInChildren<Text>().text = s;
 				btn.transform.SetParent(songs.transform);
 				btn.transform.position = new Vector3(0,posY,0);
-				posY = posY - 105;
+				posY = posY - rowHeight;
 			}
 		}
 		
